@@ -633,9 +633,8 @@ public class GameManager : MonoBehaviour
         if (pos == "right")
         {
             _truckposition = "right";
-            // Positionlist is replaced with an empty list on reset and is never filled in the code
-            // shown. Any index here must therefore come from entries added by other objects, ahead
-            // of each move.
+            // Positionlist is replaced with an empty list on reset; the WorldSlices fill it with the
+            // side of each slice in the order they reach position 0.
             if (Positionlist[_moveCount] == pos)
             {
                 // count the djVu
@@ -1015,6 +1014,7 @@ public class GameManager : MonoBehaviour
         GameObject newWorldSlice = (GameObject)Instantiate(WorldSlice, Vector3.zero, Quaternion.identity);
         newWorldSlice.GetComponent<WorldSliceController>().RotPosition = _sliceCount;
         newWorldSlice.name = "WorldSlice_" + _sliceCount;
+        WorldSlicelist.Add(newWorldSlice);
         _sliceCount += 1;
     }
 
