@@ -172,7 +172,10 @@ public class Host
             case "right": Press("Horizontal", 1f); break;
             case "submit": Press("Submit", 1f); break;
             // Android's back key closes an interstitial that is on screen.
-            case "cancel" when InterstitialAd.Showing != null: InterstitialAd.Showing.Close(); break;
+            case "cancel" when InterstitialAd.Showing != null:
+                InterstitialAd.Showing.Close();
+                Frame();
+                break;
             case "cancel": Press("Cancel", 1f); break;
             case "tap":
                 Input.touches = new[] { new Touch { phase = TouchPhase.Began, position = new Vector2(float.Parse(w[1]), float.Parse(w[2])) } };
