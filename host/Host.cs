@@ -44,7 +44,7 @@ public class Host
         Button("Button_Restart", gameOver);
         var finalScore = new GameObject("Text_FinalScore", gameOver);
         finalScore.AddComponent<Text>();
-        Window("Window_Pause", canvas);
+        var pause = Window("Window_Pause", canvas);
         var quit = Window("Window_QuitDialogue", canvas);
         quit.SetActive(false);
         var mainMenu = Window("Window_MainMenu", canvas);
@@ -93,7 +93,7 @@ public class Host
         Game.ButtonAudio_Music = music;
         Game.ButtonAudio_General = general;
         Game.WindowInGameScore = inGameScore;
-        Game.WindowPause = GameObject.Scene.First(g => g.name == "Window_Pause");
+        Game.WindowPause = pause;
         Game.WindowQuitDialogue = quit;
         Game.WindowGameOverDialogue = gameOver;
         Game.WindowMainMenu = mainMenu;
