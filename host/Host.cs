@@ -204,7 +204,7 @@ public class Host
     {
         var bar = Game.TimerBar.GetComponent<Image>().color;
         var colour = bar == Color.green ? "green" : bar == Color.yellow ? "yellow" : bar == Color.red ? "red" : bar == new Color(1f, 0.397f, 0f, 1f) ? "orange" : bar.ToString();
-        var slices = Game.WorldSlicelist.Select(s => s.GetComponent<WorldSliceController>()).Where(s => GameObject.Scene.Contains(s.gameObject)).OrderBy(s => s.RotPosition)
+        var slices = Game.WorldSlicelist.Select(s => s.GetComponent<WorldSliceController>()).OrderBy(s => s.RotPosition)
             .Select(s => (s.TrashSide == "left" ? "L" : s.TrashSide == "right" ? "R" : "?") + (s.FluffyInHeaven ? "(Fluffy in heaven)" : ""));
         var sources = new[] { Game.Audio_Good, Game.Audio_Bad, Game.Audio_UIClick };
         var heard = sources.Where(a => a.playCount > _heard.GetValueOrDefault(a)).Select(a => a.gameObject.name + (a.mute ? " (muted)" : "")).ToList();
