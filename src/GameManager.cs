@@ -538,10 +538,10 @@ public class GameManager : MonoBehaviour
         ScreenTime.GetComponent<Text>().text = "Time: " + formatedtime;
 
         // calculate width of the timebar
-        TimerBar.GetComponent<RectTransform>().sizeDelta = new Vector2(Mathf.Clamp(800 * (float.Parse(_roundedRestSeconds.ToString()) / 25),0,800),50);
+        TimerBar.GetComponent<RectTransform>().sizeDelta = new Vector2(Mathf.Clamp(800 * (_roundedRestSeconds / 25f),0,800),50);
 
         // pitch the music at the end
-        Audio_Music.pitch = 1 + (Mathf.Abs(float.Parse(_roundedRestSeconds.ToString())-25)/100);
+        Audio_Music.pitch = 1 + (Mathf.Abs(_roundedRestSeconds - 25f)/100);
 
         // Change Bar Color at Checkpoints
         float n = Mathf.Round(TimerBar.GetComponent<RectTransform>().rect.width);
@@ -587,7 +587,7 @@ public class GameManager : MonoBehaviour
             _startTime = Time.time;
             // Resuming restarts the countdown from the whole seconds that were shown, so up to one
             // second of fractional time is handed back on each pause and resume.
-            _countDownSeconds = int.Parse(_roundedRestSeconds.ToString());
+            _countDownSeconds = _roundedRestSeconds;
             _gamePaused = false;
         }
     }
