@@ -111,7 +111,7 @@ public class GameManager : MonoBehaviour
             GameObject[] androidbuttons = GameObject.FindGameObjectsWithTag("AndroidButton");
             foreach (GameObject obj in androidbuttons)
             {
-                obj.gameObject.SetActive(false);
+                obj.SetActive(false);
             }
         }
 
@@ -234,7 +234,7 @@ public class GameManager : MonoBehaviour
                 {
                     WindowGameOverDialogue.SetActive(true);
                     WindowGameOverDialogue.GetComponent<Animation>().Play();
-                    EventSystem.current.SetSelectedGameObject(GameObject.Find("Canvas").transform.FindChild("Window_GameOver").transform.Find("Button_Restart").gameObject);
+                    EventSystem.current.SetSelectedGameObject(GameObject.Find("Canvas").transform.FindChild("Window_GameOver").Find("Button_Restart").gameObject);
                 }
             }
         }
@@ -258,7 +258,7 @@ public class GameManager : MonoBehaviour
             _startanim = true;
             if (_isGoogleTV == true)
             {
-                EventSystem.current.SetSelectedGameObject(GameObject.Find("Button_StartGame").gameObject);
+                EventSystem.current.SetSelectedGameObject(GameObject.Find("Button_StartGame"));
             }
             else
             {
@@ -721,7 +721,7 @@ public class GameManager : MonoBehaviour
             if (EventSystem.current.currentSelectedGameObject != null)
             {
                 PointerEventData ped = new PointerEventData(EventSystem.current);
-                ExecuteEvents.Execute(EventSystem.current.currentSelectedGameObject.gameObject, ped, ExecuteEvents.pointerEnterHandler);
+                ExecuteEvents.Execute(EventSystem.current.currentSelectedGameObject, ped, ExecuteEvents.pointerEnterHandler);
             }
 
         }
@@ -1056,12 +1056,12 @@ public class GameManager : MonoBehaviour
     {
         if (show == false)
         {
-            WindowMainMenu.gameObject.SetActive(false);
+            WindowMainMenu.SetActive(false);
         }
         else
         {
-            WindowMainMenu.gameObject.SetActive(true);
-            WindowMainMenu.transform.gameObject.GetComponent<Animation>().Play();
+            WindowMainMenu.SetActive(true);
+            WindowMainMenu.GetComponent<Animation>().Play();
         }
     }
 
