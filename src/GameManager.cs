@@ -200,7 +200,7 @@ public class GameManager : MonoBehaviour
 
             PlayGamesPlatform.Activate();
 
-            Dologin();
+            DoLogin();
 
             _adsEnabled = true;
 
@@ -308,7 +308,7 @@ public class GameManager : MonoBehaviour
         // show interstitial ad
         _interstitial.Show();
     }
-    private void Dologin()
+    private void DoLogin()
     {
         Social.localUser.Authenticate((bool success) =>
         {
@@ -331,7 +331,7 @@ public class GameManager : MonoBehaviour
 
         if (!_gpLoggedin)
         {
-            Dologin();
+            DoLogin();
         }
         else
         {
@@ -344,7 +344,7 @@ public class GameManager : MonoBehaviour
 
         if (!_gpLoggedin)
         {
-            Dologin();
+            DoLogin();
         }
         else
         {
@@ -408,11 +408,11 @@ public class GameManager : MonoBehaviour
 
     public void HandleGameRestart(bool isEndGameRestart, bool fromLeaderboard)
     {
-        float x = UnityEngine.Random.Range(0, 10);
-        // Range(0, 10) with int arguments returns a whole number from 0 to 9, so x > 2 is true for
-        // 7 of 10 values. Ads also need a score of at least 30, a loaded ad, and fewer than 10
+        float adRoll = UnityEngine.Random.Range(0, 10);
+        // Range(0, 10) with int arguments returns a whole number from 0 to 9, so adRoll > 2 is true
+        // for 7 of 10 values. Ads also need a score of at least 30, a loaded ad, and fewer than 10
         // calls to IncrementAdDisable.
-        if (isEndGameRestart == true && _adsEnabled && _interstitial.IsLoaded() && x > 2 && _adDisableCount < 10 && _score  > 29  ) // 70% chance to play them after finishing a game, disable after 10 plays
+        if (isEndGameRestart == true && _adsEnabled && _interstitial.IsLoaded() && adRoll > 2 && _adDisableCount < 10 && _score  > 29  ) // 70% chance to play them after finishing a game, disable after 10 plays
         {
             // When the ad is shown, the reset and menu steps run later in HandleAdClosed instead
             // of here, so both paths must be kept in step.
@@ -524,9 +524,9 @@ public class GameManager : MonoBehaviour
 
     private void UpdateGameTimer()
     {
-        // UnityEngine.time is expressed in seconds.
-        float restticks = Time.time - _startTime;
-        _restSeconds = _countDownSeconds - restticks;
+        // Time.time is expressed in seconds.
+        float elapsedSeconds = Time.time - _startTime;
+        _restSeconds = _countDownSeconds - elapsedSeconds;
 
         // Screen Time
         _roundedRestSeconds = Mathf.CeilToInt(_restSeconds);
@@ -851,8 +851,8 @@ public class GameManager : MonoBehaviour
             {
                 // Desktop builds without Play Games sign-in submit to Game Jolt instead. This
                 // needs a GameJoltController in the scene.
-                GameJoltController compAPI = UnityEngine.Object.FindObjectOfType<GameJoltController>();
-                compAPI.SubmitScore(_score);
+                GameJoltController gameJoltController = UnityEngine.Object.FindObjectOfType<GameJoltController>();
+                gameJoltController.SubmitScore(_score);
 
                 TextFinalScore.GetComponent<Text>().text = "Your Score was \n" + _score + " !";
             }
